@@ -37,6 +37,9 @@ namespace RepoSeeded
         /// </summary>
         internal static bool JustHijackedTheSave = true;
         internal static bool savedSeedToHistory = false;
+        internal static bool previousSeedPostLoad = false;
+        internal static string previousSavePath = "";
+        internal static string lastCachedJSONData = "";
 
         public static bool randomizeSeed = true;
 
@@ -52,6 +55,7 @@ namespace RepoSeeded
         internal static System.Random EnemyTypeRandom = new System.Random(1);
         internal static System.Random EnemyOrbRandom = new System.Random(1);
         internal static System.Random TruckTextRandom = new System.Random(1);
+        internal static System.Random SurplusUpgradeRandom = new System.Random(1);
 
         /// <summary>
         /// Keyed by enemy instance, so one entry per spawned enemy; cleared each time enemies are
@@ -68,6 +72,7 @@ namespace RepoSeeded
         internal static int EnemyTypeSeed = 1;
         internal static int EnemyOrbSeed = 1;
         internal static int TruckTextSeed = 1;
+        internal static int SurplusUpgradeSeed = 1;
 
         internal static UseMultiplayerItems useMultiplayerItems = UseMultiplayerItems.DECIDE;
 
@@ -303,7 +308,7 @@ namespace RepoSeeded
 
         internal void Unpatch()
         {
-            Harmony?.UnpatchSelf();
+            Harmony?.UnpatchAll(Harmony.Id);
         }
 
         internal void OnApplicationQuit()

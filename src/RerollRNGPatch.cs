@@ -1,5 +1,4 @@
 using HarmonyLib;
-using MenuLib.Structs;
 using Photon.Pun;
 using System;
 using System.Collections.Generic;
