@@ -87,9 +87,8 @@ namespace RepoSeeded
                     int itemsPurchased = SemiFunc.StatGetItemsPurchased(name);                    
                     int currentCountFromShop = currentlyDisplayedUpgradeCounts.ContainsKey(name) ? currentlyDisplayedUpgradeCounts[name] : 0;
                     int currentSelectedDuringReroll = selectedDuringReroll.Get(name, 0) - 1; // subtract one since we add at the start, but if it is one it means it shows
-                    // The displayed count is added twice here; itemsPurchased is computed but
-                    // never used.
-                    int num2 = currentCountFromShop + currentCountFromShop + currentSelectedDuringReroll;
+                    // Purchases, displayed and selected copies all count toward the shop limit.
+                    int num2 = itemsPurchased + currentCountFromShop + currentSelectedDuringReroll;
                     // When the pick goes over a shop limit, a purchase limit or the player-count
                     // rule, other upgrades are searched for one still allowed.
                     if ((item.maxAmountInShop > 0 && num2 >= item.maxAmountInShop) || (item.maxPurchase && StatsManager.instance.GetItemsUpgradesPurchasedTotal(name) >= item.maxPurchaseAmount) || !correctPlayerAmountCheck(item)) // this uses new and adjusted variables now
@@ -102,7 +101,7 @@ namespace RepoSeeded
                             int itemsPurchased2 = SemiFunc.StatGetItemsPurchased(item2.name);
                             int currentCountFromShop2 = currentlyDisplayedUpgradeCounts.ContainsKey(name2) ? currentlyDisplayedUpgradeCounts[name2] : 0;
                             int currentSelectedDuringReroll2 = selectedDuringReroll.Get(item2.name, 0);
-                            int num3 = currentCountFromShop2 + currentCountFromShop2 + currentSelectedDuringReroll2;
+                            int num3 = itemsPurchased2 + currentCountFromShop2 + currentSelectedDuringReroll2;
                             if ((item2.maxAmountInShop <= 0 || num3 < item2.maxAmountInShop) && (!item2.maxPurchase || StatsManager.instance.GetItemsUpgradesPurchasedTotal(name2) < item2.maxPurchaseAmount) && correctPlayerAmountCheck(item2))
                             {
                                 if (item2 != item)

@@ -204,9 +204,8 @@ namespace RepoSeeded
 						RepoSeeded.EnemyOrbRandom = new System.Random(RepoSeeded.EnemyOrbSeed);
 						RepoSeeded.SurplusUpgradeSeed = ES3.Load<int>("SurplusUpgradeRandom", null, -1, settings);
 						RepoSeeded.SurplusUpgradeRandom = new System.Random(RepoSeeded.SurplusUpgradeSeed);
-						// No default is given here, so a save written without a previous level
-						// relies on ES3's behaviour for a missing key.
-						string prevLevelName = ES3.Load<string>("PreviousLevel", null, settings);
+						// A save written without a previous level loads null, so no level matches.
+						string prevLevelName = ES3.Load<string>("PreviousLevel", null, null, settings);
 						RunManager.instance.previousRunLevel = RunManager.instance.levels.Find((Level x) => x.NarrativeName == prevLevelName);
 						RunManager.instance.cosmeticWorldObjectBadLuckCount = ES3.Load<int>("BadLuckCount", 0, settings);
 						List<string> enemiesSpawnedNames = ES3.Load("EnemiesSpawned", new List<string>(), settings);
