@@ -21,18 +21,15 @@ public static class Program
         MenuAPI.MainMenuOpened(World.MainMenu);
         if (args.Length > 0)
         {
-            Find<REPOButton>("Seed menu").Click();
+            World.Find<REPOButton>("Seed menu").Click();
             Console.WriteLine("Recent seeds: " + string.Join(", ", UnityEngine.Object.FindObjectsByType<REPOButton>(FindObjectsSortMode.None)
                 .Where(b => b.transform.parent?.name == "Scroll View").Select(b => b.text)));
-            var randomize = Find<REPOToggle>("Randomize seed");
+            var randomize = World.Find<REPOToggle>("Randomize seed");
             if (randomize.state) randomize.SetState(false);
-            Find<REPOInputField>("Seed").Type(args[0]);
+            World.Find<REPOInputField>("Seed").Type(args[0]);
         }
 
         foreach (var line in World.Play()) Console.WriteLine(line);
         loader.SendMessage("OnApplicationQuit");
     }
-
-    private static T Find<T>(string text) where T : REPOElement =>
-        UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).Last(e => e.text == text);
 }

@@ -146,6 +146,10 @@ public static class World
         return lines;
     }
 
+    /// <summary>The newest menu element with this text.</summary>
+    public static T Find<T>(string text) where T : MenuLib.MonoBehaviors.REPOElement =>
+        UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).Last(e => e.text == text);
+
     /// <summary>Runs a coroutine to its end, nested enumerators included, as the engine does.</summary>
     public static void Run(IEnumerator routine)
     {

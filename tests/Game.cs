@@ -14,7 +14,8 @@ namespace RepoSeeded.Tests
     /// <summary>The host: a game folder of its own, the world, and the plugin loaded once as the loader loads it.</summary>
     public static class Game
     {
-        public static readonly string ConfigPath, LoadLog;
+        public static readonly string ConfigPath, LoadLog, LoadedSeed;
+        public static readonly bool LoadedRandomize;
         public static readonly RepoSeeded Plugin;
 
         static Game()
@@ -31,6 +32,7 @@ namespace RepoSeeded.Tests
             Plugin = World.LoadPlugin().GetComponent<RepoSeeded>();
             Console.SetOut(console);
             LoadLog = log.ToString();
+            (LoadedSeed, LoadedRandomize) = (RepoSeeded.currentSeed, RepoSeeded.randomizeSeed);
         }
 
         /// <summary>A new scene with this seed typed in, randomising off.</summary>
@@ -40,6 +42,12 @@ namespace RepoSeeded.Tests
             RepoSeeded.randomizeSeed = false;
             RepoSeeded.setSeed(seed);
         }
+
+        public static void NewGame() => new GameObject("Menu Page Saves", typeof(MenuPageSaves)).GetComponent<MenuPageSaves>().OnNewGame();
+
+        public static void ChangeLevel(RunManager.ChangeLevelType type = RunManager.ChangeLevelType.Normal) => RunManager.instance.ChangeLevel(type == RunManager.ChangeLevelType.Shop, false, type);
+
+        public static T[] Spawned<T>() where T : Component => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).Where(c => c.transform.parent == null).ToArray();
     }
 
     public class LoadTests
