@@ -16,7 +16,7 @@ namespace RepoSeeded.Tests
     {
         public static readonly string ConfigPath, LoadLog, LoadedSeed;
         public static readonly bool LoadedRandomize;
-        public static readonly RepoSeeded Plugin;
+        public static RepoSeeded Plugin { get; private set; }
 
         static Game()
         {
@@ -26,12 +26,7 @@ namespace RepoSeeded.Tests
             File.WriteAllLines(Path.Combine(ConfigPath, "SeededSettings.txt"), new[] { "False", "from settings" });
             File.WriteAllLines(Path.Combine(ConfigPath, "SeedHistory.txt"), new[] { "old", "older" });
             World.Create();
-            var console = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            Plugin = World.LoadPlugin().GetComponent<RepoSeeded>();
-            Console.SetOut(console);
-            LoadLog = log.ToString();
+            LoadLog = Log(() => Plugin = World.LoadPlugin().GetComponent<RepoSeeded>());
             (LoadedSeed, LoadedRandomize) = (RepoSeeded.currentSeed, RepoSeeded.randomizeSeed);
         }
 
@@ -46,6 +41,23 @@ namespace RepoSeeded.Tests
         public static void NewGame() => new GameObject("Menu Page Saves", typeof(MenuPageSaves)).GetComponent<MenuPageSaves>().OnNewGame();
 
         public static void ChangeLevel(RunManager.ChangeLevelType type = RunManager.ChangeLevelType.Normal) => RunManager.instance.ChangeLevel(type == RunManager.ChangeLevelType.Shop, false, type);
+
+        /// <summary>What the action printed.</summary>
+        public static string Log(Action action)
+        {
+            var console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return log.ToString();
+        }
 
         public static T[] Spawned<T>() where T : Component => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).Where(c => c.transform.parent == null).ToArray();
     }
