@@ -121,8 +121,7 @@ public static class World
         var director = EnemyDirector.instance;
         var enemies = director.enemiesDifficulty1.Concat(director.enemiesDifficulty2).Concat(director.enemiesDifficulty3).ToList();
         for (int i = 0; i < 3; i++) director.PickEnemies(enemies);
-        foreach (var (setup, i) in director.enemyListCurrent.Select((setup, i) => (setup, i)))
-            LevelGenerator.Instance.EnemySpawnObject(setup.spawnObjects[0], new Vector3(i * 5f, 0f, 0f), setup);
+        for (int i = 0; i < 3; i++) LevelGenerator.Instance.EnemySpawnObject(director.enemyListCurrent[i].spawnObjects[0], new Vector3(i * 5f, 0f, 0f), director.enemyListCurrent[i]);
         Run(ValuableDirector.instance.SetupHost());
 
         var lines = new List<string>

@@ -1,10 +1,6 @@
 // Stand-in for the game itself (global namespace): plain classes with the fields and methods the plugin uses, not the game.
 // Patched methods are NoInlining so that Harmony's patches always run; bodies the plugin lets run draw from UnityEngine.Random as the game's would.
-using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
