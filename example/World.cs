@@ -130,7 +130,7 @@ public static class World
             "Level: " + RunManager.instance.levelCurrent.name,
             "Enemies: " + string.Join(", ", director.enemyListCurrent.Select(e => e.name))
         };
-        lines.AddRange(UnityEngine.Object.FindObjectsByType<ValuableObject>(FindObjectsSortMode.None).Where(v => v.transform.parent == null).Select(v => "Valuable: " + v.name + " $" + v.dollarValueCurrent));
+        lines.AddRange(Spawned<ValuableObject>().Select(v => "Valuable: " + v.name + " $" + v.dollarValueCurrent));
 
         RunManager.instance.ChangeLevel(true, false, RunManager.ChangeLevelType.Shop);
         var shop = ShopManager.instance;
@@ -141,6 +141,9 @@ public static class World
         lines.Add("Save: " + Path.GetRelativePath(Environment.CurrentDirectory, Path.Combine(Application.persistentDataPath, "saves", SaveName, SaveName + ".es3")));
         return lines;
     }
+
+    /// <summary>The components of this kind on spawned objects, which stand at the root, unlike prefabs.</summary>
+    public static T[] Spawned<T>() where T : Component => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).Where(c => c.transform.parent == null).ToArray();
 
     /// <summary>The newest menu element with this text.</summary>
     public static T Find<T>(string text) where T : MenuLib.MonoBehaviors.REPOElement =>

@@ -58,8 +58,6 @@ namespace RepoSeeded.Tests
             }
             return log.ToString();
         }
-
-        public static T[] Spawned<T>() where T : Component => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).Where(c => c.transform.parent == null).ToArray();
     }
 
     public class LoadTests

@@ -162,14 +162,14 @@ namespace RepoSeeded.Tests
             NewGame("spawn");
             var duck = Enemies.enemiesDifficulty1[0];
             Spawn(duck, 7f);
-            var parent = Game.Spawned<EnemyParent>().Single();
+            var parent = World.Spawned<EnemyParent>().Single();
             Assert.True(parent.SetupDone && RepoSeeded.EnemyOrbRandoms.ContainsKey(parent) && Enemies.firstSpawnPoints.Contains(parent));
             Assert.Equal((7f, 1), (parent.Enemy.transform.position.x, LevelGenerator.Instance.EnemiesSpawnTarget));
 
             GameManager.instance.gameMode = 1;
             Spawn(duck, 8f);
             Assert.Contains("couldn't spawn enemy Enemies/Missing", Game.Log(() => LevelGenerator.Instance.EnemySpawnObject(new PrefabRef<GameObject> { ResourcePath = "Enemies/Missing" }, Vector3.zero, duck)));
-            Assert.Equal((2, 2), (Game.Spawned<EnemyParent>().Length, LevelGenerator.Instance.EnemiesSpawnTarget));
+            Assert.Equal((2, 2), (World.Spawned<EnemyParent>().Length, LevelGenerator.Instance.EnemiesSpawnTarget));
 
             var bare = new GameObject("Bare Enemy", typeof(EnemyParent));
             bare.transform.parent = World.Resources;
@@ -186,14 +186,14 @@ namespace RepoSeeded.Tests
                 NewGame("orbs");
                 Spawn(Enemies.enemiesDifficulty1[0], 0f);
                 Spawn(Enemies.enemiesDifficulty2[0], 5f);
-                var enemies = Game.Spawned<EnemyParent>();
+                var enemies = World.Spawned<EnemyParent>();
                 foreach (var enemy in reverse ? enemies.Reverse() : enemies)
                 {
                     enemy.Enemy.Health.healthCurrent = 0;
                     enemy.Despawn();
                     Assert.InRange(enemy.DespawnedTimer, 30f, 60f);
                 }
-                return string.Join(",", Game.Spawned<ValuableObject>().OrderBy(v => v.transform.position.x).Select(v => v.name + v.dollarValueCurrent));
+                return string.Join(",", World.Spawned<ValuableObject>().OrderBy(v => v.transform.position.x).Select(v => v.name + v.dollarValueCurrent));
             }
             var orbs = Orbs(false);
             Assert.StartsWith("Enemy Valuable - Small(Clone)", orbs);
@@ -202,7 +202,7 @@ namespace RepoSeeded.Tests
 
             NewGame("30");
             Spawn(Enemies.enemiesDifficulty1[0], 0f);
-            var alive = Game.Spawned<EnemyParent>().Single();
+            var alive = World.Spawned<EnemyParent>().Single();
             (GameManager.instance.gameMode, Photon.Pun.PhotonNetwork.IsMasterClient) = (1, false);
             alive.Despawn();
             Photon.Pun.PhotonNetwork.IsMasterClient = true;
@@ -232,7 +232,7 @@ namespace RepoSeeded.Tests
                     }
                 World.Run(Valuables.SetupHost());
                 Assert.True(Valuables.setupComplete);
-                return string.Join(",", Game.Spawned<ValuableObject>().Select(v => v.name + v.transform.position + v.dollarValueCurrent));
+                return string.Join(",", World.Spawned<ValuableObject>().Select(v => v.name + v.transform.position + v.dollarValueCurrent));
             }
             var valuables = Spawned("valuables", false);
             Assert.Equal(valuables, Spawned("valuables", true));
@@ -261,9 +261,9 @@ namespace RepoSeeded.Tests
             Assert.Equal(new[] { SemiFunc.Rarity.Common }, Setup(0, () => Run.cosmeticWorldObjectBadLuckCount = 4).cosmeticWorldObjectsSpawned);
             Assert.Equal(4, Setup(0, () => Valuables.cosmeticWorldObjectDebug = ValuableDirector.CosmeticWorldObjectDebug.CommonOnly).cosmeticWorldObjectTargetAmount);
 
-            string single = string.Join(",", Game.Spawned<ValuableObject>().Select(v => v.dollarValueCurrent));
+            string single = string.Join(",", World.Spawned<ValuableObject>().Select(v => v.dollarValueCurrent));
             Setup(0, () => (Valuables.cosmeticWorldObjectDebug, GameManager.instance.gameMode) = (ValuableDirector.CosmeticWorldObjectDebug.CommonOnly, 1));
-            Assert.Equal(single, string.Join(",", Game.Spawned<ValuableObject>().Select(v => v.dollarValueCurrent)));
+            Assert.Equal(single, string.Join(",", World.Spawned<ValuableObject>().Select(v => v.dollarValueCurrent)));
             Assert.Contains("couldn't spawn valuable Valuables/Missing", Game.Log(() => Assert.Null(Valuables.SpawnValuable(new PrefabRef { ResourcePath = "Valuables/Missing" }, Object.FindObjectsByType<ValuableVolume>(FindObjectsSortMode.None)[0]))));
         }
 

@@ -38,14 +38,14 @@ namespace RepoSeeded.Tests
             var director = EnemyDirector.instance;
             for (int i = 0; i < 3; i++) director.PickEnemies(director.enemiesDifficulty1.Concat(director.enemiesDifficulty2).ToList());
             for (int i = 0; i < 3; i++) LevelGenerator.Instance.EnemySpawnObject(director.enemyListCurrent[i].spawnObjects[0], new Vector3(i, 0f, 0f), director.enemyListCurrent[i]);
-            foreach (var enemy in Game.Spawned<EnemyParent>())
+            foreach (var enemy in World.Spawned<EnemyParent>())
             {
                 enemy.Enemy.Health.healthCurrent = 0;
                 enemy.Despawn();
             }
             World.Run(ValuableDirector.instance.SetupHost());
             draws.AddRange(LevelGenerator.Instance.tiles.Concat(LevelGenerator.Instance.modules).Cast<object>().Append(Run.levelCurrent.name).Concat(director.enemyListCurrent.Select(e => e.name)));
-            return string.Join(",", draws.Concat(Game.Spawned<ValuableObject>().Select(v => v.name + v.dollarValueCurrent)));
+            return string.Join(",", draws.Concat(World.Spawned<ValuableObject>().Select(v => v.name + v.dollarValueCurrent)));
         }
 
         static void Write(string name, params (string key, object value)[] keys)

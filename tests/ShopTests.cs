@@ -24,12 +24,12 @@ namespace RepoSeeded.Tests
         /// <summary>A new upgrade stand holding these upgrades opens its hatch; returns the upgrades it spawned.</summary>
         internal static string[] Reroll(params string[] slots)
         {
-            var before = Game.Spawned<ItemAttributes>();
+            var before = World.Spawned<ItemAttributes>();
             var stand = new GameObject("Upgrade Stand", typeof(UpgradeStand)).GetComponent<UpgradeStand>();
             stand.Start();
             stand.cachedUpgrades.AddRange(slots.Select((name, i) => new UpgradeStand.CachedUpgrade { instanceID = i, itemData = Items[name], position = new Vector3(i, 2f, 0f) }));
             stand.StateRerollOpenHatch();
-            return Game.Spawned<ItemAttributes>().Except(before).Select(a => a.item.name).ToArray();
+            return World.Spawned<ItemAttributes>().Except(before).Select(a => a.item.name).ToArray();
         }
 
         [Fact]
