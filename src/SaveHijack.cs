@@ -93,6 +93,7 @@ namespace RepoSeeded
 			ES3.Save<int>("EnemyTypeRandom", RepoSeeded.EnemyTypeSeed, settings);
 			ES3.Save<int>("EnemyOrbRandom", RepoSeeded.EnemyOrbSeed, settings);
 			ES3.Save<int>("TruckTextRandom", RepoSeeded.TruckTextSeed, settings);
+			ES3.Save<int>("SurplusUpgradeRandom", RepoSeeded.SurplusUpgradeSeed, settings);
 			// With no previous level the key is left out, and loading then finds no matching
 			// level.
 			bool flag7 = previousLevel != null;

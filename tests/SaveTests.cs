@@ -99,10 +99,10 @@ namespace RepoSeeded.Tests
         {
             RunToCheckpoint("checkpoint");
             Stats.SaveGame("checkpoint");
-            string unbroken = Continue();
+            (string unbroken, int surplus) = (Continue(), RepoSeeded.SurplusUpgradeSeed);
             Game.Scene("a fresh start");
             Stats.LoadGame("checkpoint");
-            Assert.Equal(("checkpoint", "ALPHA", 2, 1), (RepoSeeded.currentSeed, Run.previousRunLevel.NarrativeName, Run.cosmeticWorldObjectBadLuckCount, Run.levelsCompleted));
+            Assert.Equal(("checkpoint", "ALPHA", 2, 1, surplus), (RepoSeeded.currentSeed, Run.previousRunLevel.NarrativeName, Run.cosmeticWorldObjectBadLuckCount, Run.levelsCompleted, RepoSeeded.SurplusUpgradeSeed));
             Assert.Equal(new[] { "Enemy - Gnome", "Enemy - Robe" }, Run.enemiesSpawned.Select(e => e.name));
             Game.ChangeLevel();
             Assert.Equal(unbroken, Continue());
