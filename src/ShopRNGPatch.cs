@@ -204,9 +204,9 @@ namespace RepoSeeded
 
         public static void sortVolumesOnLocation(ItemVolume[] volumes)
         {
-            // Compares squared distance from the origin. Volumes at equal distance may still end
-            // up in any order, because Array.Sort is not stable.
-            Array.Sort(volumes, (a, b) => (new Vector3(0, 0, 0) - a.transform.position).sqrMagnitude.CompareTo((new Vector3(0, 0, 0) - b.transform.position).sqrMagnitude));
+            // Compares squared distance from the origin, then x, y and z, so volumes at equal
+            // distance still get a fixed order.
+            Array.Sort(volumes, (a, b) => ((new Vector3(0, 0, 0) - a.transform.position).sqrMagnitude, a.transform.position.x, a.transform.position.y, a.transform.position.z).CompareTo(((new Vector3(0, 0, 0) - b.transform.position).sqrMagnitude, b.transform.position.x, b.transform.position.y, b.transform.position.z)));
         }
 
         public static Item[] sortItemsOnName(IEnumerable<Item> items)

@@ -400,7 +400,7 @@ namespace RepoSeeded
 
         public static void sortVolumesOnLocation(List<ValuableVolume> volumes)
         {
-            volumes.Sort((a, b) => (new Vector3(0, 0, 0) - a.transform.position).sqrMagnitude.CompareTo((new Vector3(0, 0, 0) - b.transform.position).sqrMagnitude));
+            volumes.Sort((a, b) => ((new Vector3(0, 0, 0) - a.transform.position).sqrMagnitude, a.transform.position.x, a.transform.position.y, a.transform.position.z).CompareTo(((new Vector3(0, 0, 0) - b.transform.position).sqrMagnitude, b.transform.position.x, b.transform.position.y, b.transform.position.z)));
         }
     }
 }

@@ -224,8 +224,10 @@ namespace RepoSeeded.Tests
                 NewGame(seed);
                 Run.SetRunLevel();
                 LevelGenerator.Instance.Level = Run.levelCurrent;
+                var volumes = Object.FindObjectsByType<ValuableVolume>(FindObjectsSortMode.None);
+                volumes[0].transform.position = new Vector3(-3f, 0f, 9f);
                 if (reverse)
-                    foreach (var volume in Object.FindObjectsByType<ValuableVolume>(FindObjectsSortMode.None).Reverse())
+                    foreach (var volume in volumes.Reverse())
                     {
                         Object.Instantiate(volume.gameObject);
                         Object.Destroy(volume.gameObject);

@@ -102,13 +102,19 @@ namespace RepoSeeded.Tests
         [Fact]
         public void ItemVolumesAreShuffledFromTheShopStream()
         {
-            InShop("volumes");
+            ItemVolume[] Mirrored()
+            {
+                InShop("volumes");
+                var inScene = Object.FindObjectsByType<ItemVolume>(FindObjectsSortMode.None);
+                inScene[0].transform.position = new Vector3(-1f, 1f, 0f);
+                return inScene;
+            }
+            Mirrored();
             Shop.GetAllItemVolumesInScene();
             var volumes = Shop.itemVolumes.Select(v => v.name).ToList();
             Assert.Equal(5, volumes.Count);
             Assert.Equal(new[] { "Item Volume 5" }, Shop.secretItemVolumes[SemiFunc.itemSecretShopType.Secret1].Select(v => v.name));
-            InShop("volumes");
-            foreach (var volume in Object.FindObjectsByType<ItemVolume>(FindObjectsSortMode.None).Reverse())
+            foreach (var volume in Mirrored().Reverse())
             {
                 Object.Instantiate(volume.gameObject).name = volume.name;
                 Object.Destroy(volume.gameObject);
