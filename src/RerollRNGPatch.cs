@@ -95,7 +95,7 @@ namespace RepoSeeded
                     {
                         bool a = false;
                         bool b = false; // for cases where the item is consistently blocked, which can happen in some cases
-                        foreach (Item item2 in StatsManager.instance.itemDictionary.Values)
+                        foreach (Item item2 in StatsManager.instance.itemDictionary.Values.Where((Item i) => i.itemType == SemiFunc.itemType.upgrade))
                         {
                             string name2 = item2.name;
                             int itemsPurchased2 = SemiFunc.StatGetItemsPurchased(item2.name);

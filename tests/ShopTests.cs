@@ -175,8 +175,6 @@ namespace RepoSeeded.Tests
                     Assert.Equal(2, shown.Length);
                     Assert.DoesNotContain("Upgrade Stamina", shown);
                 }
-                // Any other item that is still allowed keeps the slot waiting, so only upgrades are left here.
-                foreach (var name in Items.Keys.Where(n => !n.StartsWith("Upgrade"))) Items.Remove(name);
                 StatsManager.instance.itemsPurchased["Upgrade Health"] = StatsManager.instance.itemsPurchased["Upgrade Range"] = 1;
                 Assert.Empty(Reroll("Upgrade Health"));
             }
