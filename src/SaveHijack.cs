@@ -27,46 +27,40 @@ namespace RepoSeeded
 		{
 			// With the library flag set and saving turned off, nothing is written, not even a
 			// backup.
-			bool flag = RepoSeeded.isLibrary && !RepoSeeded.shouldSave;
-			if (flag)
+			if (RepoSeeded.isLibrary && !RepoSeeded.shouldSave)
 			{
 				return false;
 			}
 			// Only the host or a single player writes the file; an empty name would give a
 			// directory with no usable name.
-			bool flag2 = string.IsNullOrEmpty(fileName) || !SemiFunc.IsMasterClientOrSingleplayer();
-			if (flag2)
+			if (string.IsNullOrEmpty(fileName) || !SemiFunc.IsMasterClientOrSingleplayer())
 			{
 				return false;
 			}
 			sm.dateAndTime = DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-			string text = Application.persistentDataPath + "/saves";
-			bool flag3 = !Directory.Exists(text);
-			if (flag3)
+			string savesFolder = Application.persistentDataPath + "/saves";
+			if (!Directory.Exists(savesFolder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(savesFolder);
 			}
-			string text2 = text + "/" + fileName;
-			bool flag4 = !Directory.Exists(text2);
-			if (flag4)
+			string saveFolder = savesFolder + "/" + fileName;
+			if (!Directory.Exists(saveFolder))
 			{
-				Directory.CreateDirectory(text2);
+				Directory.CreateDirectory(saveFolder);
 			}
-			string text3 = text2 + "/" + fileName + ".es3";
-			bool flag5 = File.Exists(text3);
+			string savePath = saveFolder + "/" + fileName + ".es3";
 			// The old file is moved to the next backup number before the new one is written, e.g.
 			// backupIndex 3 gives "_BACKUP4.es3", and any file already there under that name is
 			// replaced.
-			if (flag5)
+			if (File.Exists(savePath))
 			{
 				sm.backupIndex++;
-				string text4 = text2 + "/" + fileName + "_BACKUP" + sm.backupIndex + ".es3";
-				bool flag6 = File.Exists(text4);
-				if (flag6)
+				string backupPath = saveFolder + "/" + fileName + "_BACKUP" + sm.backupIndex + ".es3";
+				if (File.Exists(backupPath))
 				{
-					File.Delete(text4);
+					File.Delete(backupPath);
 				}
-				File.Move(text3, text4);
+				File.Move(savePath, backupPath);
 			}
 			// Writing goes to the cache and reaches disk only at StoreCachedFile, so every key
 			// below lands in one write.
@@ -76,7 +70,7 @@ namespace RepoSeeded
 			}) {
 				encryptionType = ES3.EncryptionType.AES,
 				encryptionPassword = sm.totallyNormalString,
-				path = text3
+				path = savePath
 			};
 			// The fixed team name marks this file as seeded; the load postfix checks it.
 			ES3.Save<string>("teamName", saveName, settings);
@@ -96,48 +90,43 @@ namespace RepoSeeded
 			ES3.Save<int>("SurplusUpgradeRandom", RepoSeeded.SurplusUpgradeSeed, settings);
 			// With no previous level the key is left out, and loading then finds no matching
 			// level.
-			bool flag7 = previousLevel != null;
-			if (flag7)
+			if (previousLevel != null)
 			{
 				ES3.Save<string>("PreviousLevel", previousLevel.NarrativeName, settings);
 			}
 			ES3.Save<int>("BadLuckCount", RunManager.instance.cosmeticWorldObjectBadLuckCount, settings);
 			ES3.Save<List<string>>("EnemiesSpawned", (from e in RunManager.instance.enemiesSpawned
 													  select e.name).ToList<string>(), settings);
-			Dictionary<string, Dictionary<string, int>> dictionary = new Dictionary<string, Dictionary<string, int>>();
+			Dictionary<string, Dictionary<string, int>> savedDictionaries = new Dictionary<string, Dictionary<string, int>>();
 			// Skipped dictionaries are left out, and in stripped ones entries equal to the strip
 			// value are dropped, so only values that differ from it are stored.
 			foreach (KeyValuePair<string, Dictionary<string, int>> keyValuePair in sm.dictionaryOfDictionaries)
 			{
-				bool flag8 = !sm.doNotSaveTheseDictionaries.Contains(keyValuePair.Key);
-				if (flag8)
+				if (!sm.doNotSaveTheseDictionaries.Contains(keyValuePair.Key))
 				{
-					int num;
-					bool flag9 = sm.stripTheseDictionaries.TryGetValue(keyValuePair.Key, out num);
-					if (flag9)
+					if (sm.stripTheseDictionaries.TryGetValue(keyValuePair.Key, out int stripValue))
 					{
-						Dictionary<string, int> dictionary2 = new Dictionary<string, int>();
+						Dictionary<string, int> strippedDictionary = new Dictionary<string, int>();
 						foreach (KeyValuePair<string, int> keyValuePair2 in keyValuePair.Value)
 						{
-							bool flag10 = num != keyValuePair2.Value;
-							if (flag10)
+							if (stripValue != keyValuePair2.Value)
 							{
-								dictionary2[keyValuePair2.Key] = keyValuePair2.Value;
+								strippedDictionary[keyValuePair2.Key] = keyValuePair2.Value;
 							}
 							else
 							{
-								dictionary2.Remove(keyValuePair2.Key);
+								strippedDictionary.Remove(keyValuePair2.Key);
 							}
 						}
-						dictionary[keyValuePair.Key] = dictionary2;
+						savedDictionaries[keyValuePair.Key] = strippedDictionary;
 					}
 					else
 					{
-						dictionary[keyValuePair.Key] = keyValuePair.Value;
+						savedDictionaries[keyValuePair.Key] = keyValuePair.Value;
 					}
 				}
 			}
-			ES3.Save<Dictionary<string, Dictionary<string, int>>>("dictionaryOfDictionaries", dictionary, settings);
+			ES3.Save<Dictionary<string, Dictionary<string, int>>>("dictionaryOfDictionaries", savedDictionaries, settings);
 			ES3.Save<int>("saveVersion", sm.saveVersion, settings);
 			ES3.StoreCachedFile(settings);
 			return false;
@@ -151,8 +140,7 @@ namespace RepoSeeded
 		[HarmonyPatch("LoadGame")]
 		public static void GetInjectedSaveData(string fileName, ref List<string> backupList)
 		{
-			bool flag = !SemiFunc.IsMasterClientOrSingleplayer();
-			if (!flag)
+			if (SemiFunc.IsMasterClientOrSingleplayer())
 			{
 				string path = Application.persistentDataPath + "/saves/" + fileName + "/" + fileName + ".es3";
 				// A save loaded again from the same path counts as seeded even if its markers are
@@ -236,8 +224,7 @@ namespace RepoSeeded
 					Dictionary<string, Dictionary<string, int>> loadedSaveData = ES3.Load<Dictionary<string, Dictionary<string, int>>>("dictionaryOfDictionaries", null, new Dictionary<string, Dictionary<string, int>>(), settings);
 					// Empty run data counts as a failed load: the seed is cleared, the team name
 					// shows the error, and the next load is forced down the seeded path.
-					bool flag5 = loadedSaveData == null || loadedSaveData.Count == 0;
-					if (flag5)
+					if (loadedSaveData == null || loadedSaveData.Count == 0)
 					{
 						RepoSeeded.previousSeedPostLoad = true;
 						RepoSeeded.previousSavePath = "";
@@ -249,20 +236,16 @@ namespace RepoSeeded
 					{
                         foreach (KeyValuePair<string, Dictionary<string, int>> keyValuePair in loadedSaveData)
                         {
-                            bool flag6 = !sm.doNotSaveTheseDictionaries.Contains(keyValuePair.Key);
-                            if (flag6)
+                            if (!sm.doNotSaveTheseDictionaries.Contains(keyValuePair.Key))
                             {
-                                Dictionary<string, int> dictionary;
-                                bool flag7 = sm.dictionaryOfDictionaries.TryGetValue(keyValuePair.Key, out dictionary);
-                                if (flag7)
+                                if (sm.dictionaryOfDictionaries.TryGetValue(keyValuePair.Key, out Dictionary<string, int> dictionary))
                                 {
                                     foreach (KeyValuePair<string, int> keyValuePair2 in keyValuePair.Value)
                                     {
                                         // An entry equal to its dictionary's strip value is
                                         // removed, not stored, which mirrors how the save strips
                                         // it.
-                                        bool flag8 = !sm.stripTheseDictionaries.ContainsKey(keyValuePair.Key) || sm.stripTheseDictionaries[keyValuePair.Key] != keyValuePair2.Value;
-                                        if (flag8)
+                                        if (!sm.stripTheseDictionaries.ContainsKey(keyValuePair.Key) || sm.stripTheseDictionaries[keyValuePair.Key] != keyValuePair2.Value)
                                         {
                                             dictionary[keyValuePair2.Key] = keyValuePair2.Value;
                                         }
