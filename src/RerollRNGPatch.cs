@@ -20,7 +20,7 @@ namespace RepoSeeded
         [HarmonyPrefix]
         private static void fixRerollRNG()
         {
-            UnityEngine.Random.InitState((int)RepoSeeded.shopTemporaryRandom.Next());
+            UnityEngine.Random.InitState(RepoSeeded.shopTemporaryRandom.Next());
         }
 
 
@@ -45,39 +45,35 @@ namespace RepoSeeded
                 if (compare == 0) compare = a.itemData.value.valueMax.CompareTo(b.itemData.value.valueMax);
                 return compare;
             });
-            UnityEngine.Random.InitState((int)RepoSeeded.shopTemporaryRandom.Next());
-            var __instanceA = __instance;
+            UnityEngine.Random.InitState(RepoSeeded.shopTemporaryRandom.Next());
             // we want to make a copy of the cached IDs and names in stable order
             List<int> cachedInstanceIDs = new List<int>();
             List<Item> trueCachedItemData = new List<Item>();
-            foreach (UpgradeStand.CachedUpgrade cachedUp in __instanceA.cachedUpgrades)
+            foreach (UpgradeStand.CachedUpgrade cachedUp in __instance.cachedUpgrades)
             {
                 cachedInstanceIDs.Add(cachedUp.instanceID);
                 trueCachedItemData.Add(cachedUp.itemData);
             }
 
-            Dictionary<string, int> currentlyDisplayedUpgradeCounts = __instanceA.GetCurrentlyDisplayedUpgradeCounts(cachedInstanceIDs);
+            Dictionary<string, int> currentlyDisplayedUpgradeCounts = __instance.GetCurrentlyDisplayedUpgradeCounts(cachedInstanceIDs);
             Dictionary<string, int> selectedDuringReroll = new Dictionary<string, int>();
-            int num = 0;
             // Repeats until every cached slot has either spawned or been dropped; each pass
             // rerolls the slots still waiting.
-            while (__instanceA.cachedUpgrades.Count > 0)
+            while (__instance.cachedUpgrades.Count > 0)
             {
-                num++;
                 for (int k = 0; k < trueCachedItemData.Count; k++)
                 {
                     Item currentItem = trueCachedItemData[k];
                     // A marker left by an earlier pass is removed before the reroll, so the lookup
                     // uses the real name.
                     currentItem.name = currentItem.name.Replace(" SeededReroll", ""); // make sure that removal does not happen again
-                    Item item = __instanceA.GetWeightedUpgradeExcluding(currentItem, currentlyDisplayedUpgradeCounts, selectedDuringReroll, false);
+                    Item item = __instance.GetWeightedUpgradeExcluding(currentItem, currentlyDisplayedUpgradeCounts, selectedDuringReroll, false);
                     if (item != null)
                     {                        
                         trueCachedItemData[k] = item;
                     }                    
                 }
                 
-                bool flag = true;
                 for (int l = 0; l < trueCachedItemData.Count; l++)
                 {
                     Item item = trueCachedItemData[l];
@@ -88,58 +84,57 @@ namespace RepoSeeded
                     int currentCountFromShop = currentlyDisplayedUpgradeCounts.ContainsKey(name) ? currentlyDisplayedUpgradeCounts[name] : 0;
                     int currentSelectedDuringReroll = selectedDuringReroll.Get(name, 0) - 1; // subtract one since we add at the start, but if it is one it means it shows
                     // Purchases, displayed and selected copies all count toward the shop limit.
-                    int num2 = itemsPurchased + currentCountFromShop + currentSelectedDuringReroll;
+                    int totalCount = itemsPurchased + currentCountFromShop + currentSelectedDuringReroll;
                     // When the pick goes over a shop limit, a purchase limit or the player-count
                     // rule, other upgrades are searched for one still allowed.
-                    if ((item.maxAmountInShop > 0 && num2 >= item.maxAmountInShop) || (item.maxPurchase && StatsManager.instance.GetItemsUpgradesPurchasedTotal(name) >= item.maxPurchaseAmount) || !correctPlayerAmountCheck(item)) // this uses new and adjusted variables now
+                    if ((item.maxAmountInShop > 0 && totalCount >= item.maxAmountInShop) || (item.maxPurchase && StatsManager.instance.GetItemsUpgradesPurchasedTotal(name) >= item.maxPurchaseAmount) || !correctPlayerAmountCheck(item))
                     {
-                        bool a = false;
-                        bool b = false; // for cases where the item is consistently blocked, which can happen in some cases
+                        bool anotherAllowed = false;
+                        bool itselfAllowed = false; // for cases where the item is consistently blocked, which can happen in some cases
                         foreach (Item item2 in StatsManager.instance.itemDictionary.Values.Where((Item i) => i.itemType == SemiFunc.itemType.upgrade))
                         {
                             string name2 = item2.name;
                             int itemsPurchased2 = SemiFunc.StatGetItemsPurchased(item2.name);
                             int currentCountFromShop2 = currentlyDisplayedUpgradeCounts.ContainsKey(name2) ? currentlyDisplayedUpgradeCounts[name2] : 0;
                             int currentSelectedDuringReroll2 = selectedDuringReroll.Get(item2.name, 0);
-                            int num3 = itemsPurchased2 + currentCountFromShop2 + currentSelectedDuringReroll2;
-                            if ((item2.maxAmountInShop <= 0 || num3 < item2.maxAmountInShop) && (!item2.maxPurchase || StatsManager.instance.GetItemsUpgradesPurchasedTotal(name2) < item2.maxPurchaseAmount) && correctPlayerAmountCheck(item2))
+                            int totalCount2 = itemsPurchased2 + currentCountFromShop2 + currentSelectedDuringReroll2;
+                            if ((item2.maxAmountInShop <= 0 || totalCount2 < item2.maxAmountInShop) && (!item2.maxPurchase || StatsManager.instance.GetItemsUpgradesPurchasedTotal(name2) < item2.maxPurchaseAmount) && correctPlayerAmountCheck(item2))
                             {
                                 if (item2 != item)
                                 {
-                                    a = true;
+                                    anotherAllowed = true;
                                     break;
                                 }
                                 else
                                 {
-                                    b = true;
+                                    itselfAllowed = true;
                                 }
                             }
                         }
                         // With no upgrade allowed at all, the slot is dropped from both lists in
                         // step, and l goes back one so that the next entry is not skipped.
-                        if (!a && !b)
+                        if (!anotherAllowed && !itselfAllowed)
                         {                            
                             trueCachedItemData.RemoveAt(l);
-                            __instanceA.cachedUpgrades.RemoveAt(l);
+                            __instance.cachedUpgrades.RemoveAt(l);
                             selectedDuringReroll[name]--;
                             l--;
                         } else
                         {
                             // Another upgrade is still allowed: the slot gets a copy marked "
                             // SeededReroll" and is rerolled on the next pass.
-                            if (a)
+                            if (anotherAllowed)
                             {
                                 selectedDuringReroll[name]--;
-                                Item item3 = UnityEngine.Object.Instantiate<Item>(trueCachedItemData[l]);
-                                item3.name = trueCachedItemData[l].name + " SeededReroll";
-                                trueCachedItemData[l] = item3;
-                            } else if (b)
+                                Item markedCopy = UnityEngine.Object.Instantiate<Item>(trueCachedItemData[l]);
+                                markedCopy.name = trueCachedItemData[l].name + " SeededReroll";
+                                trueCachedItemData[l] = markedCopy;
+                            } else if (itselfAllowed)
                             {
                                 selectedDuringReroll[name]--;
                                 trueCachedItemData[l] = UnityEngine.Object.Instantiate<Item>(trueCachedItemData[l]);
                                 trueCachedItemData[l].name = "BLOCKED!"; // important marker that we cant show this item, so look again
                             }
-                            flag = false;
                         }
                     }
                 }
@@ -148,11 +143,11 @@ namespace RepoSeeded
                 {
                     // Marked and blocked slots are left for the next pass of the while loop.
                     if (trueCachedItemData[l] == null || trueCachedItemData[l].name == "BLOCKED!" || trueCachedItemData[l].name.EndsWith(" SeededReroll")) continue;
-                    UpgradeStand.CachedUpgrade cachedUpgrade = __instanceA.cachedUpgrades[l];
+                    UpgradeStand.CachedUpgrade cachedUpgrade = __instance.cachedUpgrades[l];
                     Item itemData = trueCachedItemData[l];
                     if (ShopManager.instance != null && ShopManager.instance.itemRotateHelper != null)
                     {
-                        ShopManager.instance.itemRotateHelper.transform.parent = __instanceA.transform;
+                        ShopManager.instance.itemRotateHelper.transform.parent = __instance.transform;
                         ShopManager.instance.itemRotateHelper.transform.position = cachedUpgrade.position;
                         ShopManager.instance.itemRotateHelper.transform.localRotation = itemData.spawnRotationOffset;
                         Quaternion rotation = ShopManager.instance.itemRotateHelper.transform.rotation;
@@ -177,7 +172,7 @@ namespace RepoSeeded
                     // Both lists shrink together so their indices stay lined up, and l goes back
                     // one so that the next entry is not skipped.
                     trueCachedItemData.RemoveAt(l);
-                    __instanceA.cachedUpgrades.RemoveAt(l); // we NEED THIS to remove it from memory, we dont want it to come up twice
+                    __instance.cachedUpgrades.RemoveAt(l); // we NEED THIS to remove it from memory, we dont want it to come up twice
                     // also we need to move the index backwards
                     l--;
                 }
@@ -200,7 +195,7 @@ namespace RepoSeeded
         [HarmonyPrefix]
         private static void fixButtonBreakRNG()
         {
-            UnityEngine.Random.InitState((int)RepoSeeded.shopTemporaryRandom.Next());
+            UnityEngine.Random.InitState(RepoSeeded.shopTemporaryRandom.Next());
         }
 
         [HarmonyPatch("GetWeightedUpgradeExcluding")]
@@ -229,7 +224,7 @@ namespace RepoSeeded
                 // Upgrades are keyed by excludeItem.name; a name missing from upgradeRandoms
                 // leaves the generator null.
                 upgradeRandoms.TryGetValue(excludeItem.name, out System.Random upgradeRandom);
-                UnityEngine.Random.InitState((int)upgradeRandom.Next());
+                UnityEngine.Random.InitState(upgradeRandom.Next());
             }
             // When no other upgrade is possible, a second pass allows the excluded one; if that
             // also finds nothing, the result is null.
@@ -277,7 +272,7 @@ namespace RepoSeeded
         }
 
         /// <summary>
-        /// Items for one player always pass; otherwise the setting decides, and AUTO compares
+        /// Items for one player always pass; otherwise the setting decides, and DECIDE compares
         /// against the current player count.
         /// </summary>
         private static bool correctPlayerAmountCheck(Item item)

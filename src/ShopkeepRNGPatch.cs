@@ -14,14 +14,14 @@ namespace RepoSeeded
         [HarmonyPrefix]
         public static void makeDiscountSuccessFailureSeeded()
         {
-            UnityEngine.Random.InitState((int)RepoSeeded.shopKeepTemporaryRandom.Next());
+            UnityEngine.Random.InitState(RepoSeeded.shopKeepTemporaryRandom.Next());
         }
 
         [HarmonyPatch("ItemDiscountApply")]
         [HarmonyPrefix]
         public static void makeDiscountSeeded()
         {
-            UnityEngine.Random.InitState((int)RepoSeeded.shopKeepTemporaryRandom.Next());
+            UnityEngine.Random.InitState(RepoSeeded.shopKeepTemporaryRandom.Next());
         }
     }
 }
