@@ -1,5 +1,4 @@
 using HarmonyLib;
-using RepoSeeded;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +19,7 @@ namespace RepoSeeded
 
         [HarmonyPatch(nameof(ShopManager.GetAllItemsFromStatsManager))]
         [HarmonyPrefix]
-        static bool GetAlllItemsPrefix()
+        static bool GetAllItemsPrefix()
         {
             // Runs on every client before the master-client check, so each client consumes one
             // value from ShopRandom per call and the sequence stays aligned across machines.
@@ -44,31 +43,31 @@ namespace RepoSeeded
             foreach (Item item in sortItemsOnName(StatsManager.instance.itemDictionary.Values))
             {
                 Item item2 = item;
-                int num = SemiFunc.StatGetItemsPurchased(item2.name);
+                int purchased = SemiFunc.StatGetItemsPurchased(item2.name);
                 // For example, valueMax 2000 with a multiplier of 1.5 gives 3.0 before any
                 // type-specific adjustment.
-                float num2 = ((float)item2.value.valueMax / 1000f) * sm.itemValueMultiplier;
+                float value = (item2.value.valueMax / 1000f) * sm.itemValueMultiplier;
                 if (item2.itemType == SemiFunc.itemType.item_upgrade)
                 {
-                    num2 = sm.UpgradeValueGet(num2, item2);
+                    value = sm.UpgradeValueGet(value, item2);
                 }
                 else if (item2.itemType == SemiFunc.itemType.health_pack)
                 {
-                    num2 = sm.HealthPackValueGet(num2);
+                    value = sm.HealthPackValueGet(value);
                 }
                 else if (item2.itemType == SemiFunc.itemType.item_consumable)
                 {
-                    num2 = sm.CrystalValueGet(num2);
+                    value = sm.CrystalValueGet(value);
                 }
                 // Keeps the price at least 1; a value already above 1 passes through unchanged.
-                float num3 = Mathf.Clamp(num2, 1f, num2);
-                bool flag = item2.itemType == SemiFunc.itemType.item_consumable;
-                bool flag2 = item2.itemType == SemiFunc.itemType.item_upgrade;
-                bool flag3 = item2.itemType == SemiFunc.itemType.health_pack;
+                float price = Mathf.Clamp(value, 1f, value);
+                bool isConsumable = item2.itemType == SemiFunc.itemType.item_consumable;
+                bool isUpgrade = item2.itemType == SemiFunc.itemType.item_upgrade;
+                bool isHealthPack = item2.itemType == SemiFunc.itemType.health_pack;
                 int maxAmountInShop = item2.maxAmountInShop;
                 // An item that is sold out, has reached its purchase cap, or needs more players
                 // than are present is nulled, but its slots are still added below as nulls.
-                if (num >= maxAmountInShop || item2.maxPurchase && StatsManager.instance.GetItemsUpgradesPurchasedTotal(item2.name) >= item2.maxPurchaseAmount || ((item2.minPlayerCount > 1) && GameDirector.instance.PlayerList.Count < item2.minPlayerCount))
+                if (purchased >= maxAmountInShop || item2.maxPurchase && StatsManager.instance.GetItemsUpgradesPurchasedTotal(item2.name) >= item2.maxPurchaseAmount || ((item2.minPlayerCount > 1) && GameDirector.instance.PlayerList.Count < item2.minPlayerCount))
                 {
                     item2 = null;
                 }
@@ -77,21 +76,21 @@ namespace RepoSeeded
                 // the same way each run.
                 for (int i = 0; i < maxAmountInShop; i++)
                 {
-                    // The last num slots become null; for example, maxAmountInShop 3 with 1
-                    // already bought gives two items and one null.
-                    if (item2 != null && i >= maxAmountInShop - num)
+                    // One slot per purchase, from the end, becomes null; for example, maxAmountInShop
+                    // 3 with 1 already bought gives two items and one null.
+                    if (item2 != null && i >= maxAmountInShop - purchased)
                     {
                         item2 = null;
                     }
-                    if (flag2)
+                    if (isUpgrade)
                     {
                         sm.potentialItemUpgrades.Add(item2);
                     }
-                    else if (flag3)
+                    else if (isHealthPack)
                     {
                         sm.potentialItemHealthPacks.Add(item2);
                     }
-                    else if (flag)
+                    else if (isConsumable)
                     {
                         sm.potentialItemConsumables.Add(item2);
                     }
