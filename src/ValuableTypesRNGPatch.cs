@@ -1,5 +1,4 @@
 using HarmonyLib;
-using RepoSeeded;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -205,14 +204,14 @@ namespace RepoSeeded
             };
             // Counts the volumes used for each size; it is also passed to the cosmetic spawning
             // below, which continues from these positions.
-            int[] _volumeIndex = new int[7];
+            int[] _volumeIndex = new int[_names.Length];
             for (int i = 0; i < vd.totalMaxAmount; i++)
             {
                 // Reseeds before every pick, so each valuable depends only on its position in the
                 // ValuableTypeRandom sequence and not on how many values the earlier picks used.
                 UnityEngine.Random.InitState(RepoSeeded.ValuableTypeRandom.Next());
-                float num = -1f;
-                int num2 = -1;
+                float bestRoll = -1f;
+                int bestSize = -1;
                 for (int j = 0; j < _names.Length; j++)
                 {
                     // A size takes part only while it still has allowance, free volumes and at
@@ -221,23 +220,23 @@ namespace RepoSeeded
                     {
                         // The size with the highest roll wins, and on ties the earlier size wins
                         // because of the strict greater-than. A chance of 0 always rolls 0.
-                        int num3 = UnityEngine.Random.Range(0, _chance[j]);
-                        if (num3 > num)
+                        int sizeRoll = UnityEngine.Random.Range(0, _chance[j]);
+                        if (sizeRoll > bestRoll)
                         {
-                            num = (float)num3;
-                            num2 = j;
+                            bestRoll = sizeRoll;
+                            bestSize = j;
                         }
                     }
                 }
-                if (num2 == -1)
+                if (bestSize == -1)
                 {
                     // Stops early once no size can take another valuable.
                     break;
                 }
-                ValuableVolume volume = _volumes[num2][_volumeIndex[num2]];
-                PrefabRef _valuable = _valuables[num2][UnityEngine.Random.Range(0, _valuables[num2].Count)];
+                ValuableVolume volume = _volumes[bestSize][_volumeIndex[bestSize]];
+                PrefabRef _valuable = _valuables[bestSize][UnityEngine.Random.Range(0, _valuables[bestSize].Count)];
                 vd.SpawnValuable(_valuable, volume);
-                _volumeIndex[num2]++;
+                _volumeIndex[bestSize]++;
                 // Yields after every spawn, which spreads the spawning over several frames.
                 yield return null;
             }
@@ -272,12 +271,12 @@ namespace RepoSeeded
             if (vd.cosmeticWorldObjectDebug == ValuableDirector.CosmeticWorldObjectDebug.Nothing && SemiFunc.RunIsLevel())
             {
                 yield return LevelGenerator.Instance.PrefabsPrepare((from _setup in vd.cosmeticWorldObjectSetups select _setup.prefab).AsEnumerable<PrefabRef>(), null, null);
-                int _i = vd.CosmeticWorldObjectLevelLoopsGet();
+                int _levelLoops = vd.CosmeticWorldObjectLevelLoopsGet();
                 int _cosmeticWorldObjectLevelLoopsClamped = vd.CosmeticWorldObjectLevelLoopsClampedGet();
                 for (int i = 0; i <= _cosmeticWorldObjectLevelLoopsClamped; i++)
                 {
                     float _levelLoopInfluence;
-                    if (i >= _i)
+                    if (i >= _levelLoops)
                     {
                         // For example, with 5 levels completed and a loop of 4, this gives 1/4 =
                         // 0.25.
@@ -287,29 +286,28 @@ namespace RepoSeeded
                     {
                         _levelLoopInfluence = 1f;
                     }
-                    int roll;
-                    roll = Mathf.RoundToInt(vd.cosmeticWorldObjectsSpawnCurve.Evaluate(_levelLoopInfluence) * 100f);
+                    int spawnChance = Mathf.RoundToInt(vd.cosmeticWorldObjectsSpawnCurve.Evaluate(_levelLoopInfluence) * 100f);
                     if (RunManager.instance.cosmeticWorldObjectBadLuckCount > 0)
                     {
                         // Each bad-luck count adds 25 to the 0–100 threshold, so a count of 4 or
                         // more always passes the roll.
-                        roll += Mathf.RoundToInt((float)RunManager.instance.cosmeticWorldObjectBadLuckCount * 25f);
+                        spawnChance += Mathf.RoundToInt(RunManager.instance.cosmeticWorldObjectBadLuckCount * 25f);
                     }
                     // The cosmetic rolls use the state left by the last valuable reseed and are
                     // not reseeded separately.
-                    if (UnityEngine.Random.Range(0, 100) < roll)
+                    if (UnityEngine.Random.Range(0, 100) < spawnChance)
                     {
                         ValuableDirector.CosmeticWorldObjectSetup cosmeticWorldObjectSetup = null;
-                        float num4 = -1f;
+                        float bestSetupRoll = -1f;
                         foreach (ValuableDirector.CosmeticWorldObjectSetup cosmeticWorldObjectSetup2 in vd.cosmeticWorldObjectSetups)
                         {
-                            int num5 = Mathf.RoundToInt(cosmeticWorldObjectSetup2.chanceCurve.Evaluate(_levelLoopInfluence) * 100f);
-                            int num6 = UnityEngine.Random.Range(0, num5);
+                            int setupChance = Mathf.RoundToInt(cosmeticWorldObjectSetup2.chanceCurve.Evaluate(_levelLoopInfluence) * 100f);
+                            int setupRoll = UnityEngine.Random.Range(0, setupChance);
                             // With no setups, or every curve giving 0, the first setup still wins
                             // because 0 > -1.
-                            if (num6 > num4)
+                            if (setupRoll > bestSetupRoll)
                             {
-                                num4 = (float)num6;
+                                bestSetupRoll = setupRoll;
                                 cosmeticWorldObjectSetup = cosmeticWorldObjectSetup2;
                             }
                         }
