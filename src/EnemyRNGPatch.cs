@@ -14,8 +14,7 @@ namespace RepoSeeded
         {
             // Each pick draws once from the enemy stream, so the chosen enemy depends only on the
             // seed and how many picks came before, not on other Unity randomness.
-            int EnemyTypeSeed = RepoSeeded.EnemyTypeRandom.Next();
-            UnityEngine.Random.InitState(EnemyTypeSeed);
+            UnityEngine.Random.InitState(RepoSeeded.EnemyTypeRandom.Next());
 
             // Fetched but not used below.
             int enemyRandomizerMode = DataDirector.instance.SettingValueFetch(DataDirector.Setting.EnemyRandomizer);
@@ -68,7 +67,7 @@ namespace RepoSeeded
                     // list costs 10, floored at 1. Example: chance 100, spawned twice, once listed
                     // gives 100 - 60 - 10 = 30.
                     float enemyTotalWeight = Mathf.Max(1f, enemyChance - (30f * enemyBonusCount) - (10f * enemyBonusList));
-                    float enemyCurrentWeight = UnityEngine.Random.Range(0, enemyTotalWeight); ;
+                    float enemyCurrentWeight = UnityEngine.Random.Range(0, enemyTotalWeight);
 
                     if (enemyCurrentWeight > enemyWeight)
                     {
@@ -91,11 +90,10 @@ namespace RepoSeeded
 
         [HarmonyPrefix]
         [HarmonyPatch(nameof(EnemyDirector.Start))]
-        static bool EnemyIdleRNGGSeeder()
+        static bool EnemyIdleRNGSeeder()
         {
             // Reseeds from the level stream so whatever Start randomises follows the seed.
-            int LevelSeed = RepoSeeded.LevelRandom.Next();
-            UnityEngine.Random.InitState(LevelSeed);
+            UnityEngine.Random.InitState(RepoSeeded.LevelRandom.Next());
             return true;
         }
 

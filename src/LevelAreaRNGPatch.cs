@@ -90,8 +90,7 @@ namespace RepoSeeded
             RepoSeeded.shopKeepTemporaryRandom = new System.Random(shopTemporarySeed + 1);
 
             //Seed area after shop :)
-            int LevelSeed = RepoSeeded.LevelRandom.Next();
-            UnityEngine.Random.InitState(LevelSeed);
+            UnityEngine.Random.InitState(RepoSeeded.LevelRandom.Next());
         }
     }
 }

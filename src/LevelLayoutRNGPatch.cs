@@ -12,8 +12,7 @@ namespace RepoSeeded
         {
             // Tile and module generation each take their own draw so the layout depends only on
             // the seed and step order.
-            int LevelSeed = RepoSeeded.LevelRandom.Next();
-            UnityEngine.Random.InitState(LevelSeed);
+            UnityEngine.Random.InitState(RepoSeeded.LevelRandom.Next());
             // The truck text stream is drawn after the tile seed; swapping these lines would
             // change both.
             RepoSeeded.TruckTextRandom = new System.Random(RepoSeeded.LevelRandom.Next());
@@ -23,8 +22,7 @@ namespace RepoSeeded
         [HarmonyPatch(nameof(LevelGenerator.ModuleGeneration), MethodType.Enumerator)]
         static private void LevelGenerationRNGSeederModules()
         {
-            int LevelSeed = RepoSeeded.LevelRandom.Next();
-            UnityEngine.Random.InitState(LevelSeed);
+            UnityEngine.Random.InitState(RepoSeeded.LevelRandom.Next());
         }
     }
 }

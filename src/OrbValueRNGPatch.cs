@@ -14,8 +14,7 @@ namespace RepoSeeded
         {
             // Drawn before the client check, so every despawn advances the orb stream on every
             // client.
-            int EnemyOrbSeed = RepoSeeded.EnemyOrbRandom.Next();
-            UnityEngine.Random.InitState(EnemyOrbSeed);
+            UnityEngine.Random.InitState(RepoSeeded.EnemyOrbRandom.Next());
 
 
             EnemyParent instance = __instance;

@@ -1,5 +1,4 @@
 using HarmonyLib;
-using RepoSeeded;
 using System;
 using UnityEngine;
 
